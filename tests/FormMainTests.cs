@@ -84,6 +84,17 @@ namespace PhotoCompressor.Tests
             return waitEnd();
         }
 
+        // Starts a run of five files p0.jpg to p4.jpg whose output goes to the "out" subfolder.
+        private void startFiveFiles()
+        {
+            for (int i = 0; i < 5; i++)
+            {
+                find<ListBox>("listFiles").Items.Add(image("p" + i + ".jpg", 2000, 1500));
+            }
+            find<TextBox>("textSaveFolder").Text = "out";
+            find<Button>("buttonStart").PerformClick();
+        }
+
         private string[] waitEnd()
         {
             Button start = find<Button>("buttonStart");
@@ -242,14 +253,8 @@ namespace PhotoCompressor.Tests
         [Fact]
         public void StopFinishesTheCurrentFileOnly()
         {
-            for (int i = 0; i < 5; i++)
-            {
-                find<ListBox>("listFiles").Items.Add(image("p" + i + ".jpg", 400, 300));
-            }
-            find<TextBox>("textSaveFolder").Text = "out";
-            Button start = find<Button>("buttonStart");
-            start.PerformClick();
-            Assert.False(start.Enabled);
+            startFiveFiles();
+            Assert.False(find<Button>("buttonStart").Enabled);
             find<Button>("buttonStop").PerformClick();
 
             waitEnd();
@@ -261,12 +266,7 @@ namespace PhotoCompressor.Tests
         [Fact]
         public void ClosingDuringARunStopsTheWorker()
         {
-            for (int i = 0; i < 5; i++)
-            {
-                find<ListBox>("listFiles").Items.Add(image("p" + i + ".jpg", 400, 300));
-            }
-            find<TextBox>("textSaveFolder").Text = "out";
-            find<Button>("buttonStart").PerformClick();
+            startFiveFiles();
 
             form.Close();
             Thread.Sleep(1000);
