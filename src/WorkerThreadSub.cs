@@ -252,135 +252,156 @@ namespace PhotoCompressor
             
             //ファイルを開いて縮小する
             //圧縮先
-            Bitmap targetimg;
+            Bitmap targetimg = null;
+            //グラフィックオブジェクト
+            Graphics grp = null;
 
             //画像ファイルの読み込み
             Bitmap srcimg = new Bitmap(srcFileName);
-
-            // These 100x100 defaults are always replaced by one of the branches below.
-            int realwidth = 100;
-            int realheight = 100;
-            //圧縮率取得
-            
-            if (config.compParam == compressionParams.Percentage)
+            try
             {
-                // Example: 50% of 4000x3000 gives 2000x1500. Convert.ToInt32 rounds halves to
-                // even.
-                realwidth=calcRatio(config.compParamP1, srcimg.Width);
-                realheight=calcRatio(config.compParamP1, srcimg.Height);
-
-            }else if(config.compParam== compressionParams.SpecifyOne){
-                if(config.compParamP5){
-                    //高さ指定
-                    realwidth = calcfixsize(srcimg.Height, config.compParamP4, srcimg.Width);
-                    realheight = config.compParamP4;
-                }else{
-                    //幅指定
-                    realwidth = config.compParamP4;
-                    realheight = calcfixsize(srcimg.Width, config.compParamP4, srcimg.Height);
-                }
-            }else{
-                // SpecifyPixel and None both use P2 x P3, which ignores the aspect ratio. A zero
-                // or negative size makes the Bitmap constructor throw, and that ends the whole
-                // run.
-                realwidth = config.compParamP2;
-                realheight = config.compParamP3;
-            }
+                // These 100x100 defaults are always replaced by one of the branches below.
+                int realwidth = 100;
+                int realheight = 100;
+                //圧縮率取得
             
-            
-            targetimg = new Bitmap(realwidth, realheight);
-
-            //グラフィックオブジェクトの作成 
-            Graphics grp = Graphics.FromImage(targetimg);
-
-            //写像モード設定
-            grp.InterpolationMode = imode;
-
-            //コピー、リサイズ、接点指定
-
-            grp.DrawImage(srcimg, 0, 0, realwidth, realheight);
-
-            //透かし/日付挿入
-            if (config.setWatermark)
-            {
-                // The alpha is 0 to 255 and replaces the colour's own alpha; the text is drawn at
-                // X,Y in pixels of the resized image.
-                grp.DrawString(
-                    config.watermarkText,
-                    config.watermarkFont,
-                    new SolidBrush(Color.FromArgb(config.watermarkAlpha, config.watermarkColor)),
-                    config.watermarkX,
-                    config.watermarkY);
-            }
-
-
-
-            grp.Dispose();
-
-
-            //EXIFの引き継ぎ
-            if (config.copyexif)
-            {
-                foreach (int propertyid in srcimg.PropertyIdList)
+                if (config.compParam == compressionParams.Percentage)
                 {
-                    // Copies the metadata items as they are, so tags that describe the original
-                    // size keep the source values.
-                    targetimg.SetPropertyItem(srcimg.GetPropertyItem(propertyid));
+                    // Example: 50% of 4000x3000 gives 2000x1500. Convert.ToInt32 rounds halves to
+                    // even.
+                    realwidth=calcRatio(config.compParamP1, srcimg.Width);
+                    realheight=calcRatio(config.compParamP1, srcimg.Height);
+
+                }else if(config.compParam== compressionParams.SpecifyOne){
+                    if(config.compParamP5){
+                        //高さ指定
+                        realwidth = calcfixsize(srcimg.Height, config.compParamP4, srcimg.Width);
+                        realheight = config.compParamP4;
+                    }else{
+                        //幅指定
+                        realwidth = config.compParamP4;
+                        realheight = calcfixsize(srcimg.Width, config.compParamP4, srcimg.Height);
+                    }
+                }else{
+                    // SpecifyPixel and None both use P2 x P3, which ignores the aspect ratio. A zero
+                    // or negative size makes the Bitmap constructor throw, and that ends the whole
+                    // run.
+                    realwidth = config.compParamP2;
+                    realheight = config.compParamP3;
                 }
-            }
+            
+            
+                targetimg = new Bitmap(realwidth, realheight);
 
-            //拡張子を見て画像形式決定
-            ImageFormat imgFormat = null;
-            // The format is chosen from the output extension, so a rename pattern can convert the
-            // format. "tif" is not matched, and with no extension Substring(1) throws.
-            if (Path.GetExtension(compressFile).Substring(1).ToLower().Equals("jpg"))
-            {
-                imgFormat = ImageFormat.Jpeg;
-            }
-            else if (Path.GetExtension(compressFile).Substring(1).ToLower().Equals("jpeg"))
-            {
-                imgFormat = ImageFormat.Jpeg;
-            }
-            else if (Path.GetExtension(compressFile).Substring(1).ToLower().Equals("png"))
-            {
-                imgFormat = ImageFormat.Png;
-            }
-            else if (Path.GetExtension(compressFile).Substring(1).ToLower().Equals("bmp"))
-            {
-                imgFormat = ImageFormat.Bmp;
-            }
-            else if (Path.GetExtension(compressFile).Substring(1).ToLower().Equals("emf"))
-            {
-                imgFormat = ImageFormat.Emf;
-            }
-            else if (Path.GetExtension(compressFile).Substring(1).ToLower().Equals("gif"))
-            {
-                imgFormat = ImageFormat.Gif;
-            }
-            else if (Path.GetExtension(compressFile).Substring(1).ToLower().Equals("tiff"))
-            {
-                imgFormat = ImageFormat.Tiff;
-            }
-            else if (Path.GetExtension(compressFile).Substring(1).ToLower().Equals("wmf"))
-            {
-                imgFormat = ImageFormat.Wmf;
-            }
+                //グラフィックオブジェクトの作成 
+                grp = Graphics.FromImage(targetimg);
 
-            // The source is released before saving so that the file can be written over when the
-            // output path is the same as the input.
-            srcimg.Dispose();
+                //写像モード設定
+                grp.InterpolationMode = imode;
 
-            if (imgFormat != null)
-            {
-                targetimg.Save(compressFile, imgFormat);
-            }
-            else
-            {
-                // With no known extension, Save without a format is used.
-                targetimg.Save(compressFile);
-            }
+                //コピー、リサイズ、接点指定
 
-            targetimg.Dispose();
+                grp.DrawImage(srcimg, 0, 0, realwidth, realheight);
+
+                //透かし/日付挿入
+                if (config.setWatermark)
+                {
+                    // The alpha is 0 to 255 and replaces the colour's own alpha; the text is drawn at
+                    // X,Y in pixels of the resized image.
+                    using (SolidBrush brush = new SolidBrush(Color.FromArgb(config.watermarkAlpha, config.watermarkColor)))
+                    {
+                        grp.DrawString(
+                            config.watermarkText,
+                            config.watermarkFont,
+                            brush,
+                            config.watermarkX,
+                            config.watermarkY);
+                    }
+                }
+
+
+
+                grp.Dispose();
+
+
+                //EXIFの引き継ぎ
+                if (config.copyexif)
+                {
+                    foreach (int propertyid in srcimg.PropertyIdList)
+                    {
+                        // Copies the metadata items as they are, so tags that describe the original
+                        // size keep the source values.
+                        targetimg.SetPropertyItem(srcimg.GetPropertyItem(propertyid));
+                    }
+                }
+
+                //拡張子を見て画像形式決定
+                ImageFormat imgFormat = null;
+                // The format is chosen from the output extension, so a rename pattern can convert the
+                // format. "tif" is not matched, and with no extension Substring(1) throws.
+                if (Path.GetExtension(compressFile).Substring(1).ToLower().Equals("jpg"))
+                {
+                    imgFormat = ImageFormat.Jpeg;
+                }
+                else if (Path.GetExtension(compressFile).Substring(1).ToLower().Equals("jpeg"))
+                {
+                    imgFormat = ImageFormat.Jpeg;
+                }
+                else if (Path.GetExtension(compressFile).Substring(1).ToLower().Equals("png"))
+                {
+                    imgFormat = ImageFormat.Png;
+                }
+                else if (Path.GetExtension(compressFile).Substring(1).ToLower().Equals("bmp"))
+                {
+                    imgFormat = ImageFormat.Bmp;
+                }
+                else if (Path.GetExtension(compressFile).Substring(1).ToLower().Equals("emf"))
+                {
+                    imgFormat = ImageFormat.Emf;
+                }
+                else if (Path.GetExtension(compressFile).Substring(1).ToLower().Equals("gif"))
+                {
+                    imgFormat = ImageFormat.Gif;
+                }
+                else if (Path.GetExtension(compressFile).Substring(1).ToLower().Equals("tiff"))
+                {
+                    imgFormat = ImageFormat.Tiff;
+                }
+                else if (Path.GetExtension(compressFile).Substring(1).ToLower().Equals("wmf"))
+                {
+                    imgFormat = ImageFormat.Wmf;
+                }
+
+                // The source is released before saving so that the file can be written over when the
+                // output path is the same as the input.
+                srcimg.Dispose();
+
+                if (imgFormat != null)
+                {
+                    targetimg.Save(compressFile, imgFormat);
+                }
+                else
+                {
+                    // With no known extension, Save without a format is used.
+                    targetimg.Save(compressFile);
+                }
+
+                targetimg.Dispose();
+            }
+            finally
+            {
+                // After an error the graphics and both bitmaps are released here as well; on success
+                // they are already released above, and a second Dispose does nothing.
+                if (grp != null)
+                {
+                    grp.Dispose();
+                }
+                if (targetimg != null)
+                {
+                    targetimg.Dispose();
+                }
+                srcimg.Dispose();
+            }
 
         }
 

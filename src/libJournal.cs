@@ -37,10 +37,17 @@ namespace PhotoCompressor
                 lock (this.lockobj)
                 {
                     // Opens in append mode and closes per line, so every line is flushed at once
-                    // at the cost of reopening the file each time.
+                    // at the cost of reopening the file each time. The file is closed even when the
+                    // write fails.
                     StreamWriter sw = new StreamWriter(libSingletonData.getInstance().config.journalfile, true, Encoding.UTF8);
-                    sw.WriteLine(DateTime.Now.ToString() + ":" + txt);
-                    sw.Close();
+                    try
+                    {
+                        sw.WriteLine(DateTime.Now.ToString() + ":" + txt);
+                    }
+                    finally
+                    {
+                        sw.Close();
+                    }
                 }
             }
             catch(Exception)
