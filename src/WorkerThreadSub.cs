@@ -406,14 +406,14 @@ namespace PhotoCompressor
         }
 
         //指定縦幅と元画像の幅から横幅の長さを求める
-        private int calcfixsize(int p1, int p2, int p3)
+        private int calcfixsize(int srcFixedSide, int fixedSize, int srcOtherSide)
         {
             // The numbers in these comments show one case: height 8 becomes 4, so width 6 becomes
             // 3.
-            double baseHeight = p1;//8
-            double targetHeight = p2;//4
+            double baseHeight = srcFixedSide;//8
+            double targetHeight = fixedSize;//4
 
-            double srcWidth = p3;//6
+            double srcWidth = srcOtherSide;//6
 
             // Divides by the source side; a zero-sized source would give infinity or NaN.
             double targetWidth = (targetHeight / baseHeight) * srcWidth;//3
@@ -427,13 +427,9 @@ namespace PhotoCompressor
         {
             // Dividing by 100.0 keeps this in floating point; integer division would turn 50/100
             // into 0.
-            double ratio = (double)(compres / 100.0);
+            double ratio = compres / 100.0;
 
-            double imagesize = imgsize;
-
-            double real = imagesize * ratio;
-
-            return System.Convert.ToInt32(real);
+            return System.Convert.ToInt32(imgsize * ratio);
 
         }
 
